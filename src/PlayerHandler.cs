@@ -95,6 +95,7 @@ public class PlayerHandler : MonoBehaviour {
         }
 
         StartCoroutine(DelayedDisplay());
+        StartCoroutine("CheckBattery");
 
         Light[] lights = GetComponentsInChildren<Light>();
         foreach (Light l in lights)
@@ -134,6 +135,13 @@ public class PlayerHandler : MonoBehaviour {
         if (gameover || !ALRORIOSingleton<GameManager>.I.inGame)
         {
             return;
+        }
+
+        EnergyConsumption();
+
+        if (SceneVehicleSpawner.Instance._gameType == SceneVehicleSpawner.GameType.highwayMode)
+        {
+            CheckNearMiss();
         }
     }
 
@@ -833,11 +841,12 @@ public class PlayerHandler : MonoBehaviour {
     void NearMissPoints()
     {
         GameObject prefab = ALRORIOSingleton<GameManager>.I.takenPointsSpawned;
+        prefab.SetActive(true);
         prefab.transform.SetParent(MenuHandlerGameplay.Instance.gameplayCanvas.transform);
 
         prefab.GetComponentInChildren<Text>().text = "100";
 
-
+        StartCoroutine(DisableAfterTime(0.7f, prefab.gameObject));
 
         totalCoins += 100;
     }
