@@ -86,9 +86,10 @@ public static class Scenes
         manager.maxImpactSpeed = 100;
         manager.impactPenalty = 50;
 
-        SimulatorManager simulator = Add<SimulatorManager>("SimulatorManager");
-        simulator.levels = new GameObject[5];
-        for (int i = 0; i < 5; i++) simulator.levels[i] = Make("Level " + (i + 1));
+        // The levels are on before SimulatorManager wakes and picks one.
+        GameObject[] levels = new GameObject[5];
+        for (int i = 0; i < 5; i++) levels[i] = Make("Level " + (i + 1));
+        Add<SimulatorManager>("SimulatorManager").levels = levels;
 
         MenuHandlerGameplay menu = Add<MenuHandlerGameplay>("Canvas");
         GameObject hud = menu.gameplayCanvas = Make("HUD", menu.gameObject);
