@@ -110,9 +110,9 @@ public static class Scenes
         menu.loadingCanvas = Make("Loading", menu.gameObject, false);
         menu.exitMenu = Make("Exit", menu.gameObject, false);
         menu.optionsMenu = Make("Options", menu.gameObject, false);
-        menu.batterySFX = new AudioClip("Battery", 1);
-        menu.coinsSFX = new AudioClip("Coins", 1);
-        menu.lowBatterySFX = new AudioClip("LowBattery", 10);
+        menu.batterySFX = new AudioClip("BatterySound", 1);
+        menu.coinsSFX = new AudioClip("CoinSound", 1);
+        menu.lowBatterySFX = new AudioClip("LowBatterySound", 10);
         menu.analytics = Add<Analytics>("Analytics");
         Add<AudioSource>("Music").gameObject.AddComponent<Soundtracks>();
 

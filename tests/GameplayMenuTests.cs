@@ -74,6 +74,7 @@ public class GameplayMenuTests : Play
     [Fact]
     public void PauseStopsTimeAndEffectsButNotMusic()
     {
+        GameManager.I.globalTimeScale = 0.5f;
         Host.Frame(0.02f);
         menu.OptionsMenu();
         Assert.True(menu.optionsMenu.activeSelf);
@@ -82,14 +83,14 @@ public class GameplayMenuTests : Play
         Assert.All(Sources(true), s => Assert.True(s.enabled));
         menu.OptionsMenu();
         Assert.False(menu.optionsMenu.activeSelf);
-        Assert.Equal(1f, Time.timeScale);
+        Assert.Equal(0.5f, Time.timeScale);
         Assert.All(Sources(false), s => Assert.True(s.enabled));
 
         menu.FreezeGame();
         Assert.Equal(0f, Time.timeScale);
         Assert.All(Sources(false), s => Assert.False(s.enabled));
         menu.UnFreezeGame();
-        Assert.Equal(1f, Time.timeScale);
+        Assert.Equal(0.5f, Time.timeScale);
         Assert.All(Sources(false), s => Assert.True(s.enabled));
     }
 

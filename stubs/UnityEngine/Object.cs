@@ -196,12 +196,17 @@ namespace UnityEngine
         }
 
         // Calls the method of that name, public or private; a returned IEnumerator runs as a coroutine.
+        // As in the engine, an exception in a script is logged and the game goes on.
         internal bool Message(string methodName, object value, string routineName = null)
         {
             MethodInfo method = GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
             if (method == null) return false;
-            object result = method.Invoke(this, method.GetParameters().Length == 0 ? null : new[] { value });
-            if (result is IEnumerator routine) Run(routine, routineName);
+            try
+            {
+                object result = method.Invoke(this, method.GetParameters().Length == 0 ? null : new[] { value });
+                if (result is IEnumerator routine) Run(routine, routineName);
+            }
+            catch (TargetInvocationException e) { Debug.LogError(e.InnerException); }
             return true;
         }
 
@@ -219,7 +224,10 @@ namespace UnityEngine
 
         internal void Step(Coroutine c)
         {
-            if (!c.routine.MoveNext()) { routines.Remove(c); return; }
+            bool running;
+            try { running = c.routine.MoveNext(); }
+            catch (Exception e) { Debug.LogError(e); running = false; }
+            if (!running) { routines.Remove(c); return; }
             c.resumeFrame = Time.frameCount + 1;
             c.resumeAt = c.routine.Current is WaitForSeconds wait ? Time.time + wait.seconds : 0;
         }
