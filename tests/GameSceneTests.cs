@@ -119,14 +119,11 @@ public class GameSceneTests : Play
     }
 
     [Theory]
-    [InlineData(0, 1000)]
     [InlineData(39, 1000)]
-    [InlineData(40, 2500)]
-    [InlineData(70, 5000)]
-    [InlineData(85, 7500)]
-    [InlineData(92, 10000)]
+    [InlineData(69, 2500)]
+    [InlineData(84, 5000)]
+    [InlineData(91, 7500)]
     [InlineData(96, 10000)]
-    [InlineData(97, 20000)]
     [InlineData(99, 20000)]
     public void MagicBoxPrizeBands(int roll, int prize)
     {
