@@ -9,7 +9,7 @@ using UnityEngine.UI;
 /// </summary>
 public static class Scenes
 {
-    public static readonly string[] names = { "MainMenu", "GameScene", "FreeDrive" };
+    static readonly string[] names = { "MainMenu", "GameScene", "FreeDrive" };
 
     // The game type of the game scenes that get loaded from now on.
     static SceneVehicleSpawner.GameType gameType;
