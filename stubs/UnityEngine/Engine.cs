@@ -75,9 +75,10 @@ namespace UnityEngine
 
         public static void PressKey(KeyCode key) => pressed.Add(key);
 
-        public static void Run(float seconds, float step = 0.02f)
+        // Frames of 0.02 s.
+        public static void Run(float seconds)
         {
-            for (float t = 0; t < seconds - 1e-4f; t += step) Frame(step);
+            for (float t = 0; t < seconds - 1e-4f; t += 0.02f) Frame(0.02f);
         }
 
         public static void Frame(float seconds)

@@ -95,11 +95,7 @@ namespace UnityEngine
         public void SetActive(bool value)
         {
             activeSelf = value;
-            foreach (GameObject go in Hierarchy().ToArray())
-            {
-                if (!go.activeInHierarchy) continue;
-                foreach (Component c in go.components.ToArray()) c.Awaken();
-            }
+            foreach (Component c in GetComponentsInChildren<Component>()) c.Awaken();
             // Deactivating an object stops the coroutines of its behaviours, as in the engine.
             if (!value) foreach (MonoBehaviour b in Hierarchy().SelectMany(go => go.components.OfType<MonoBehaviour>())) b.routines.Clear();
         }
