@@ -141,8 +141,8 @@ public class MenuHandlerGameplay : MonoBehaviour
     public void OptionsMenu(){
         AudioSource[] allAudioSources = FindObjectsOfType<AudioSource>();
         
-        // Toggles between opening options (time stopped, effects muted) and closing them (time and
-        // effects restored).
+        // Toggles between opening options (time stopped, effects muted, HUD hidden) and closing them
+        // (time, effects and HUD restored).
         if(!optionsMenuOn){
             EnableMenu(optionsMenu);
             Time.timeScale = 0f;
@@ -154,6 +154,7 @@ public class MenuHandlerGameplay : MonoBehaviour
             }
         }else{
             EnableMenu (null);
+            gameplayCanvas.SetActive(true);
 			if(GameObject.Find ("GameManagers") != null){
             	Time.timeScale = GameManager.I.globalTimeScale;
 			}else{

@@ -9,6 +9,7 @@ public class Oil : MonoBehaviour
     public WheelCollider[] wheelColliders;
     private float[] defaultSlips;
     private  WheelFrictionCurve[] frictionCurves;
+    private int slipsRunning;
 	
 	private RCCSkidmarks skidmarks;
 	
@@ -31,20 +32,22 @@ public class Oil : MonoBehaviour
 		
 	    // Always affects the object tagged Player, whatever collider entered.
 	    wheelColliders = player.GetComponentsInChildren<WheelCollider>();
-	    defaultSlips = new float[wheelColliders.Length];
+	    // A skid that starts while another runs keeps the stiffness saved before the first one.
+	    if (slipsRunning++ == 0) defaultSlips = new float[wheelColliders.Length];
 	    frictionCurves = new WheelFrictionCurve[wheelColliders.Length];
 	    
 	    player.GetComponent<Rigidbody>().AddRelativeTorque(Vector3.up * 500.0f, ForceMode.Acceleration);
 	    
 	    for (int i = 0; i < wheelColliders.Length; i++) {
 	        // Each wheel's own stiffness is saved so it can be restored after the 2-second skid.
-	        defaultSlips[i] = wheelColliders[i].sidewaysFriction.stiffness;
+	        if (slipsRunning == 1) defaultSlips[i] = wheelColliders[i].sidewaysFriction.stiffness;
 	        frictionCurves[i] = wheelColliders[i].sidewaysFriction;
             frictionCurves[i].stiffness = targetSlip;
             wheelColliders[i].sidewaysFriction = frictionCurves[i];
 	    }
 	    
 	    yield return new WaitForSeconds(2f);
+	    slipsRunning--;
 	    
 	    for (int i = 0; i < wheelColliders.Length; i++) {
 	        frictionCurves[i].stiffness = defaultSlips[i];

@@ -73,6 +73,7 @@ public class PlayerHandler : MonoBehaviour {
 		
         player = GameObject.FindGameObjectWithTag("Player");
         playerRigid = player.GetComponent<Rigidbody>();
+        playerCarController = player.GetComponent<RCCCarControllerV2>();
 
         // Starting energy comes from GameManager only when a GameManagers object exists, otherwise
         // 100; EnergyConsumption uses the same bound as its upper clamp.
@@ -103,8 +104,8 @@ public class PlayerHandler : MonoBehaviour {
             l.flare = null;
         }
 
-        // playerCarController, the near-miss audio source, the near-miss clips and
-        // trafficCarsLayer are assigned only here, so code that uses them needs highway mode.
+        // The near-miss audio source, the near-miss clips and trafficCarsLayer are assigned only
+        // here, so code that uses them needs highway mode.
         if (SceneVehicleSpawner.Instance._gameType == SceneVehicleSpawner.GameType.highwayMode)
         {
             HighwayInit();
@@ -193,9 +194,10 @@ public class PlayerHandler : MonoBehaviour {
             {
                 if (!gameover)
                 {
-                    // Runs on every tick spent at or below the threshold, and only while the game
-                    // is not over.
+                    // Banks the whole over-speed coins once, keeping the fraction, and only while
+                    // the game is not over.
                     totalCoins += ((int)overSpeedCoins);
+                    overSpeedCoins -= (int)overSpeedCoins;
                 }
 
                 if (MenuHandlerGameplay.Instance.overSpeedBar.isActiveAndEnabled)
@@ -418,7 +420,7 @@ public class PlayerHandler : MonoBehaviour {
 			col.GetComponent<Collider>().transform.parent.gameObject.GetComponent<MeshRenderer>().material.mainTexture = ALRORIOSingleton<GameManager>.I.passableRings.passedTex;
 			SoundEffects(MenuHandlerGameplay.Instance.coinsSFX);
 
-            TakenPointsLabel(1);
+            TakenPointsLabel(75);
 
             if (passThroughRings)
             {

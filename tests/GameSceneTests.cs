@@ -50,9 +50,11 @@ public class GameSceneTests : Play
         Assert.Equal(0.75f, hud.totalHPBar.value);
         Assert.InRange(hud.totalEnergyBar.value, 0.99f, 0.999f);
         Assert.True(hud.overSpeedBar.GetBool("BarEnabled"));
+        player.overSpeedCoins = 10.5f;
         Drive(16);
-        Host.Run(0.2f);
+        Host.Run(0.3f);
         Assert.False(hud.overSpeedBar.GetBool("BarEnabled"));
+        Assert.Equal(10, player.totalCoins);
     }
 
     [Fact]
@@ -102,7 +104,7 @@ public class GameSceneTests : Play
     [Fact]
     public void TrafficModeCountsCashAndBoosts()
     {
-        Open(GameType.highwayMode);
+        Open(GameType.trafficMode);
         manager.trafficMode = true;
         RCCCarControllerV2 controller = car.GetComponent<RCCCarControllerV2>();
         Trigger(car, "HundredCoins");
@@ -404,6 +406,8 @@ public class GameSceneTests : Play
         oil.SendMessage("OnTriggerEnter", GameObject.FindGameObjectWithTag("Chasis").GetComponent<Collider>());
         Assert.Equal(10, car.GetComponent<Rigidbody>().angularVelocity.y, 3);
         Assert.All(wheels, w => Assert.Equal(0.25f, w.sidewaysFriction.stiffness));
+        Host.Run(1f);
+        oil.SendMessage("OnTriggerEnter", GameObject.FindGameObjectWithTag("Chasis").GetComponent<Collider>());
         Host.Run(2.1f);
         Assert.Equal(new[] { 2f, 1f, 1f, 1f }, wheels.Select(w => w.sidewaysFriction.stiffness));
         Assert.All(wheels, w => Assert.False(w.GetComponent<RCCWheelSkidmarks>().oilMarks));

@@ -83,6 +83,7 @@ public class GameplayMenuTests : Play
         Assert.All(Sources(true), s => Assert.True(s.enabled));
         menu.OptionsMenu();
         Assert.False(menu.optionsMenu.activeSelf);
+        Assert.True(menu.gameplayCanvas.activeSelf);
         Assert.Equal(0.5f, Time.timeScale);
         Assert.All(Sources(false), s => Assert.True(s.enabled));
 
