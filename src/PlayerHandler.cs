@@ -309,7 +309,7 @@ public class PlayerHandler : MonoBehaviour {
             // SoundEffects names its temporary object after the clip, so finding by the clip's
             // name locates a playing low-battery warning. Destroying it ends the warning and
             // restarts the engine sound.
-            GameObject low_battery = GameObject.Find(MenuHandlerGameplay.Instance.lowBatterySFX.name) as GameObject;
+            GameObject low_battery = GameObject.Find(MenuHandlerGameplay.Instance.lowBatterySFX.name);
 			if (low_battery != null)
             {
 				player.GetComponent<RCCCarControllerV2>().StartEngineSound();
@@ -918,11 +918,11 @@ public class PlayerHandler : MonoBehaviour {
     /// </summary>
     public IEnumerator GameWin()
     {
-        MagicBox magixBox = UnityEngine.Object.FindObjectOfType(typeof(MagicBox)) as MagicBox;
+        MagicBox magicBox = UnityEngine.Object.FindObjectOfType(typeof(MagicBox)) as MagicBox;
 
         introCam.SetActive(true);
 
-        magixBox.gameObject.SendMessage("AnimateBox");
+        magicBox.gameObject.SendMessage("AnimateBox");
 
         playerRigid.isKinematic = true;
         introCam.GetComponent<Animator>().enabled = true;
