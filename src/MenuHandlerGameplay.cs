@@ -257,8 +257,8 @@ public class MenuHandlerGameplay : MonoBehaviour
     }
     
     public int ParseLevelData(){
-        string conector = SimulatorManager.I.currentLevelName;
-        string[] pieces = conector.Split(new char[] {' '});
+        string levelName = SimulatorManager.I.currentLevelName;
+        string[] pieces = levelName.Split(new char[] {' '});
         // Throws if the name has no second space-separated piece or that piece is not an integer.
         return int.Parse(pieces[1]);
     }
