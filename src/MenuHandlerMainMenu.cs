@@ -215,7 +215,6 @@ public class MenuHandlerMainMenu : MonoBehaviour
     }
     
     public void StartScene(){
-        string selectedLevelName = PlayerPrefs.GetString("SceneIndex");
         // GameScene is always loaded. The level is chosen by the names stored in SelectScene.
         StartCoroutine(startSceneDelayed("GameScene"));
     }
