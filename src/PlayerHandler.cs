@@ -114,7 +114,6 @@ public class PlayerHandler : MonoBehaviour {
 
     private void HighwayInit()
     {
-        playerCarController = player.GetComponent<RCCCarControllerV2>();
         CreateNearMissSoundEffect();
 
         // Copies into a new array, so replacing entries in HighwayHandler's array later does not
